@@ -10,6 +10,8 @@ using ObvaRo.Config;
 
 namespace ObvaRo.TormeRio.SoftwareUpdate
 {
+	using CustomMessageBox = global::ObvaRo.TormeRio.CustomMessageBox.CustomMessageBox;
+
 	/// <summary>
 	/// The class responsible for searching and downloading software updates.
 	/// </summary>
@@ -99,12 +101,12 @@ namespace ObvaRo.TormeRio.SoftwareUpdate
 			}
 			catch (WebException e) 
 			{
-				CustomMessageBox.ShowDialog(e.Message, "Search for software updates failed", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Error);
+				CustomMessageBox.Show(e.Message, "Search for software updates failed", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Error);
 				return;
 			}
 			catch (ArgumentException e) 
 			{
-				CustomMessageBox.ShowDialog(e.Message, "Search for software updates failed", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Error);
+				CustomMessageBox.Show(e.Message, "Search for software updates failed", CustomMessageBox.Buttons.OK, CustomMessageBox.Icon.Error);
 				return;
 			}
 

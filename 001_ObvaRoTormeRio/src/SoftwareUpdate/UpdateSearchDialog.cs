@@ -11,6 +11,8 @@ using Application=System.Windows.Forms.Application;
 
 namespace ObvaRo.TormeRio.SoftwareUpdate
 {
+    using CustomMessageBox = global::ObvaRo.TormeRio.CustomMessageBox.CustomMessageBox;
+
     public class UpdateSearchDialog : Form
     {
         public enum Instruction
@@ -225,7 +227,7 @@ namespace ObvaRo.TormeRio.SoftwareUpdate
                             }
                             break;
                         case DialogResult.Cancel:
-                            CustomMessageBox.ShowDialog("The latest software version has not been installed or saved "+
+                            CustomMessageBox.Show("The latest software version has not been installed or saved "+
                                                         "locally.", "Information", CustomMessageBox.Buttons.OK, 
                                 CustomMessageBox.Icon.Information);
                             break;
