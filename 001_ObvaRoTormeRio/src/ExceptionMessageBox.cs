@@ -16,7 +16,7 @@ namespace ObvaRo.TormeRio
         {
             InitializeComponent();
             messageLabel.Text = message;
-            detailsTextBox.Text = ex == null ? "" : ex.ToString();
+            detailsTextBox.Text = ex.ToString();
         }
 
         public ExceptionMessageBox(Exception ex) : this(ex.Message, ex)
