@@ -16,6 +16,7 @@ namespace ObvaRo.SignalDBUtil
 	using ObvaRo.ObvaRo3.USB;
 	using ObvaRo.TormeRio;
     using ObvaRo.TormeRio.ObvaRo4;
+    using ObvaRo.TormeRio.IROutput;
 	using ObvaRo.TormeRio.SignalTree;
     using ObvaRo.TormeRio.ObvaRoList;
 	using ObvaRo.Util;
@@ -42,7 +43,7 @@ namespace ObvaRo.SignalDBUtil
 
         protected TextWriter logOut = null;
 
-        protected ObvaRo4OutputConfig rr4OPDlg = null;
+        protected IROutputConfig rr4OPDlg = null;
 
         protected LocationInfo[] rrs = null;
         protected ObvaRoSearchDialog searchDlg = null;
@@ -1262,7 +1263,7 @@ namespace ObvaRo.SignalDBUtil
                 // so a later click can open a new one.
                 if((rrLocInfo.GetObvaRo() is IObvaRo4) && rr4OPDlg == null) {
                     try {
-                        rr4OPDlg = new ObvaRo4OutputConfig((IObvaRo4) rrLocInfo.GetObvaRo()) {Icon = Icon};
+                        rr4OPDlg = new IROutputConfig((IObvaRo4) rrLocInfo.GetObvaRo()) {Icon = Icon};
                     } catch(Exception) {
                         MessageBox.Show("Unable to connect to irNetBox - maybe another application is using it.", "Information", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         return;
