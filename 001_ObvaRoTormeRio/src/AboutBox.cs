@@ -17,11 +17,9 @@ namespace ObvaRo.TormeRio
         public AboutBox(Assembly assembly)
         {
             InitializeComponent();
-            AssemblyTitleAttribute title = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(assembly, typeof(AssemblyTitleAttribute));
-            AssemblyCopyrightAttribute copyright = (AssemblyCopyrightAttribute)Attribute.GetCustomAttribute(assembly, typeof(AssemblyCopyrightAttribute));
-            titleLabel.Text = title != null ? title.Title : assembly.GetName().Name;
+            titleLabel.Text = ((AssemblyTitleAttribute)Attribute.GetCustomAttribute(assembly, typeof(AssemblyTitleAttribute))).Title;
             versionLabel.Text = "Version " + assembly.GetName().Version;
-            copyrightLabel.Text = copyright != null ? copyright.Copyright : "";
+            copyrightLabel.Text = ((AssemblyCopyrightAttribute)Attribute.GetCustomAttribute(assembly, typeof(AssemblyCopyrightAttribute))).Copyright;
             Text = "About " + titleLabel.Text;
         }
 
