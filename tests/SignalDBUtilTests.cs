@@ -61,12 +61,6 @@ public class SignalDBUtilTests : IDisposable {
     Directory.Delete(folder, true);
   }
 
-  private static string Xml(AVDeviceDB database) {
-    var writer = new StringWriter();
-    new System.Xml.Serialization.XmlSerializer(typeof(AVDeviceDB)).Serialize(writer, database);
-    return writer.ToString();
-  }
-
   /// <summary>Opens the decode window and waits for its first lines from the simulated device.</summary>
   private string[] DecodedLines(int count) {
     util.Item(View, 0).PerformClick();
@@ -94,7 +88,7 @@ public class SignalDBUtilTests : IDisposable {
     System.IO.File.Copy(file, copy);
     util.SetProgramState(new AVDeviceDB());
     util.OpenFile(copy);
-    Assert.Equal(Xml(db), Xml(util.Database));
+    Assert.Equal(SignalTreeTests.Xml(db), SignalTreeTests.Xml(util.Database));
     Assert.Equal(copy, util.FileName);
     Assert.Equal(copy, Configuration.Provider.GetOrCreateValue("SignalDBUtil", "LastFile", "").StringValue);
   }
@@ -109,7 +103,7 @@ public class SignalDBUtilTests : IDisposable {
     util.Dispose();
     util = new TestedSignalDBUtil();
     Assert.True(util.Item(Settings, 0).Checked);
-    Assert.Equal(Xml(db), Xml(util.Database));
+    Assert.Equal(SignalTreeTests.Xml(db), SignalTreeTests.Xml(util.Database));
 
     util.Item(Settings, 0).PerformClick();
     util.Dispose();

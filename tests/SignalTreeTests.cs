@@ -66,7 +66,7 @@ public class SignalTreeTests : IDisposable {
     return new ModulatedSignal { Name = name, ModulationFreq = 38000, Lengths = new[] { 0.5, 1.5 }, SigData = sigData, NoRepeats = 1, IntraSigPause = 40 };
   }
 
-  private static string Xml<T>(T obj) {
+  internal static string Xml<T>(T obj) {
     var writer = new StringWriter();
     new XmlSerializer(typeof(T)).Serialize(writer, obj);
     return writer.ToString();
