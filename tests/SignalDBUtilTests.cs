@@ -114,6 +114,11 @@ public class SignalDBUtilTests : IDisposable {
 
   [Fact]
   public void DecodeWindowNamesSignalsOfTheDatabaseAndNoOthers() {
+    IObvaRo3 desk = (IObvaRo3)RRUtil.FindRedRats()[0].GetObvaRo();
+    using (var undecoded = new DecodeForm(desk, null)) {
+      undecoded.RCSignalDataIn(desk, new SignalEventArgs(SignalEventAction.DATA_READY, null, SignalTreeTests.Signal("Power", 0, 1, 0, 0x7F)));
+      Assert.EndsWith("] RR3 (Desk): Input RC signal: ", undecoded.Controls.OfType<RichTextBox>().Single().Lines[0]);
+    }
     util.SetProgramState(db);
     Assert.Equal(new[] { "RR3 (Desk): Input RC signal: TV: Power (4)", "RR3 (Desk): Input RC signal:  (4)" }, DecodedLines(2));
   }

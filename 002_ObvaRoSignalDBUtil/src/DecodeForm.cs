@@ -55,8 +55,8 @@ namespace ObvaRo.SignalDBUtil
       this.avDeviceDB = initAVDeviceDB;               
       
       // The decoder is built before decoding starts, since signals can arrive as soon as the
-      // detector is enabled.
-      avDeviceDB.CreateDecoder();
+      // detector is enabled. Without a device DB there is nothing to decode against.
+      if (avDeviceDB != null) avDeviceDB.CreateDecoder();
       
       // need to create the SignalViewer here, since it doesnt work from the Timer.
       if (this.showSignalViewer)

@@ -168,16 +168,16 @@ namespace ObvaRo.SignalDBUtil
 
         private void SignalTreeDisplayAttemptedToLoadDatabaseFile(string filePath) {
             // The user is asked only when the current database holds devices; an empty one is
-            // replaced without a prompt.
+            // replaced without that question. Unsaved changes are offered for saving first.
             if (avDeviceDB.AVDevices.Any()) {
                 DialogResult dialogResult =
                     MessageBox.Show("This is a database file. Would you like to close the current database and open this one instead?",
                     "Load database?",
                     MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-                if (dialogResult == DialogResult.Yes) {
+                if (dialogResult == DialogResult.Yes && CheckDataChanged()) {
                     OpenFile(filePath);
                 }
-            } else {
+            } else if (CheckDataChanged()) {
                 OpenFile(filePath);
             }
         }
@@ -198,6 +198,8 @@ namespace ObvaRo.SignalDBUtil
 				{
 					components.Dispose();
 				}
+				// The debug output is flushed and its file closed on exit.
+				if (logOut != null) logOut.Close();
 			}
             // Hardware is released whether or not disposing is true, so it is freed on the
             // finalizer path too.
@@ -823,6 +825,7 @@ namespace ObvaRo.SignalDBUtil
                 if(opened != null) {
                     fileName = fName;
                     SetProgramState(opened);
+                    dataChanged = false;
                 }
             }
         }
@@ -859,8 +862,11 @@ namespace ObvaRo.SignalDBUtil
 					MessageBox.Show(this, "Data changed - do you want to save?", 
 					"Configuration Changed",
 					MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
-				if (result == DialogResult.Yes)
+				if (result == DialogResult.Yes) {
 					Save(fileName, true);
+					// Cancelling the save dialog leaves the data unsaved, so it cancels as well.
+					if (dataChanged) return false;
+				}
 				else if (result == DialogResult.Cancel)
 					return false;
 			}
@@ -870,12 +876,12 @@ namespace ObvaRo.SignalDBUtil
 		//--------------------------------
 
 		protected void FindRRs() {
-			// This runs on the worker thread, so closing the dialog must go through Invoke onto
-			// its UI thread.
+			// This runs on the worker thread, so closing the dialog must go through BeginInvoke onto
+			// its UI thread, which may be waiting for this thread to end.
 			rrs = RRUtil.FindRedRats(RRUtil.ObvaRoTypes.USB | RRUtil.ObvaRoTypes.Serial | RRUtil.ObvaRoTypes.Ir);
 			if (searchDlg.InvokeRequired) {
 				CloseDialogCallback d = searchDlg.Close;
-                searchDlg.Invoke(d, null);
+                searchDlg.BeginInvoke(d, null);
 			}
 			else searchDlg.Close();
 		}
@@ -895,12 +901,13 @@ namespace ObvaRo.SignalDBUtil
 			try {
                 searchDlg = new ObvaRoSearchDialog();
                 // The search runs on a background thread while the modal dialog blocks this one.
-                // FindRRs closes the dialog when done, so rrs is always filled in by the time
-                // ShowDialog returns.
+                // FindRRs closes the dialog when done; waiting for it after ShowDialog makes sure
+                // rrs is filled in even when the dialog was closed early.
                 Thread findRRThrd = new Thread(FindRRs) {Name = "ObvaRo Lookup Thread", IsBackground = true};
 				findRRThrd.Start();
 
 			    searchDlg.ShowDialog();
+				findRRThrd.Join();
 
 				CreateObvaRoMenu(rrs);
 				// The first device found becomes the default only when none was chosen before; an
