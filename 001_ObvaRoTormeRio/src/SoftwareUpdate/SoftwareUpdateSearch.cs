@@ -19,7 +19,7 @@ namespace ObvaRo.TormeRio.SoftwareUpdate
                 throw new ArgumentException("No application name to search software updates for.", "appName");
 
             string serverUrl = Configuration.Provider.GetOrCreateValue("SoftwareUpdate", "ServerUrl",
-                "http://www.vendor.example/downloads/").StringValue;
+                "https://www.vendor.example/downloads/").StringValue;
             string[] lines;
             using (var client = new WebClient())
             {

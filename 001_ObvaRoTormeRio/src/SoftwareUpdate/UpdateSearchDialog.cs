@@ -31,6 +31,7 @@ namespace ObvaRo.TormeRio.SoftwareUpdate
         private readonly ConfigValue updateRegKey;
         private readonly HostAppWrapper parent;
         private ProgressBarDialog pb;
+        private bool installerStarted;
 
         private IContainer components;
         private Button yesButton;
@@ -140,6 +141,7 @@ namespace ObvaRo.TormeRio.SoftwareUpdate
                     {
                         Process process = Process.Start(swFileName);
                         if (process == null) break;
+                        installerStarted = true;
                         Thread.Sleep(2000);
                         Application.Exit();
                     }
@@ -160,7 +162,7 @@ namespace ObvaRo.TormeRio.SoftwareUpdate
         {
             var path = Path.GetTempPath();
             var client = new WebClient();
-            var url = "http://www.vendor.example/downloads/" + zipFileFullName;
+            var url = "https://www.vendor.example/downloads/" + zipFileFullName;
             try
             {
                 client.DownloadFile(url, path + zipFileFullName);
@@ -178,11 +180,12 @@ namespace ObvaRo.TormeRio.SoftwareUpdate
             }
             catch (Exception ex)
             {
-                var emb = new ExceptionMessageBox("Software Download Failed", ex) { Icon = Icon };
-                emb.ShowDialog();
+                // The box is shown on the dialog's UI thread, not on this worker thread.
+                Invoke(new Action(() => new ExceptionMessageBox("Software Download Failed", ex) { Icon = Icon }.ShowDialog()));
             }
             finally
             {
+                client.Dispose();
                 if (File.Exists(path + zipFileFullName))
                     File.Delete(path + zipFileFullName);
             }
@@ -244,7 +247,8 @@ namespace ObvaRo.TormeRio.SoftwareUpdate
         {
             if (UpdateInstruction.Equals(Instruction.INSTALL_UPDATE))
             {
-                if (File.Exists(swFileName)) File.Delete(swFileName);
+                // The installer that was started still needs its package.
+                if (!installerStarted && File.Exists(swFileName)) File.Delete(swFileName);
                 return;
             }
 
