@@ -13,7 +13,7 @@ namespace ObvaRo.TormeRio
         {
             InitializeComponent();
             // The handle exists from the start, so a search that ends before ShowDialog is
-            // closed through Invoke once the dialog runs.
+            // closed through BeginInvoke once the dialog runs.
             CreateHandle();
         }
 
