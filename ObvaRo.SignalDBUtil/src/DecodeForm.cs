@@ -296,17 +296,17 @@ namespace ObvaRo.SignalDBUtil
     {
       // Every line gets a time prefix, e.g. "[14:03:27] RR3 (...): ...". The caller supplies the
       // trailing newline.
-      string time = String.Format("[{0:HH:mm:ss}] {1}", DateTime.Now, msg);
+      string line = String.Format("[{0:HH:mm:ss}] {1}", DateTime.Now, msg);
       
       if (this.outputTextBox.InvokeRequired)
       {
         // The detector event may arrive off the UI thread; AppendText is marshalled to the thread
         // that owns the text box so the control is only touched there.
-        this.outputTextBox.Invoke(new OutputTextCallback(this.outputTextBox.AppendText), new object[] { time });
+        this.outputTextBox.Invoke(new OutputTextCallback(this.outputTextBox.AppendText), new object[] { line });
       }
       else
       {
-        this.outputTextBox.AppendText(time);       
+        this.outputTextBox.AppendText(line);       
       }
     }
 

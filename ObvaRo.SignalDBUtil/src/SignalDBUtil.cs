@@ -27,7 +27,7 @@ namespace ObvaRo.SignalDBUtil
 	/// </summary>
 	public class SignalDBUtil : Form
 	{
-	    protected const string UHANDLED_ERR_MSG = "Unhandled error - please contact ObvaRo support - support@irsignals.example";
+	    protected const string UNHANDLED_ERR_MSG = "Unhandled error - please contact ObvaRo support - support@irsignals.example";
 
         #region fields
 
@@ -96,7 +96,7 @@ namespace ObvaRo.SignalDBUtil
         private MenuItem prontoMenuItem;
         private MenuItem lircMenuItem;
         private MenuItem irOutputMenuItem;
-        private MenuItem menuItem8;
+        private MenuItem settingsMenuItem;
         private MenuItem loadLastFileMenuItem;
         private MenuItem fileImportIrNetBoxMenuItem;
         private MenuItem newMenuItem;
@@ -258,7 +258,7 @@ namespace ObvaRo.SignalDBUtil
 		    this.obvaRoMenuItem = new System.Windows.Forms.MenuItem();
 		    this.findRRsMenuItem = new System.Windows.Forms.MenuItem();
 		    this.rrDividerMenuItem = new System.Windows.Forms.MenuItem();
-		    this.menuItem8 = new System.Windows.Forms.MenuItem();
+		    this.settingsMenuItem = new System.Windows.Forms.MenuItem();
 		    this.loadLastFileMenuItem = new System.Windows.Forms.MenuItem();
 		    this.helpMenuItem = new System.Windows.Forms.MenuItem();
 		    this.aboutMenuItem = new System.Windows.Forms.MenuItem();
@@ -273,7 +273,7 @@ namespace ObvaRo.SignalDBUtil
             this.editMenuItem,
             this.viewMenuItem,
             this.obvaRoMenuItem,
-            this.menuItem8,
+            this.settingsMenuItem,
             this.helpMenuItem});
 		    // 
 		    // fileMenuItem
@@ -587,12 +587,12 @@ namespace ObvaRo.SignalDBUtil
 		    this.rrDividerMenuItem.Index = 1;
 		    this.rrDividerMenuItem.Text = "-";
 		    // 
-		    // menuItem8
+		    // settingsMenuItem
 		    // 
-		    this.menuItem8.Index = 4;
-		    this.menuItem8.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+		    this.settingsMenuItem.Index = 4;
+		    this.settingsMenuItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.loadLastFileMenuItem});
-		    this.menuItem8.Text = "Settings";
+		    this.settingsMenuItem.Text = "Settings";
 		    // 
 		    // loadLastFileMenuItem
 		    // 
@@ -678,7 +678,7 @@ namespace ObvaRo.SignalDBUtil
         /// </remarks>
         protected void CurrentDomainUnhandledException(object sender, UnhandledExceptionEventArgs e) {
             // Both global handlers show the error modally and then exit the application.
-            ShowDialogExceptionBox(UHANDLED_ERR_MSG + ": ", (Exception) e.ExceptionObject);
+            ShowDialogExceptionBox(UNHANDLED_ERR_MSG + ": ", (Exception) e.ExceptionObject);
             Application.Exit();
         }
 
@@ -697,7 +697,7 @@ namespace ObvaRo.SignalDBUtil
         ///   before the application shuts down.
         /// </remarks>
         protected void ApplicationThreadException(object sender, ThreadExceptionEventArgs e) {
-            ShowDialogExceptionBox(UHANDLED_ERR_MSG + ": ", e.Exception);
+            ShowDialogExceptionBox(UNHANDLED_ERR_MSG + ": ", e.Exception);
             Application.Exit();
         }
 

@@ -51,7 +51,7 @@ namespace ObvaRo.TormeRio {
     /// Throws if the dialog was built indeterminate and RunWait was never called, since bgWorker is
     /// then unset or belongs to another dialog.
     /// </summary>
-    public void SetProgess(int progress) {
+    public void SetProgress(int progress) {
       bgWorker.ReportProgress(progress);
     }
 
@@ -80,7 +80,7 @@ namespace ObvaRo.TormeRio {
       var duration = (int)e.Argument / ProgressBarMaxValue;
       // Stops at 99, so the bar never shows full before closing.
       for (int prog = 0; prog < ProgressBarMaxValue; prog++) {
-        SetProgess(prog);
+        SetProgress(prog);
         System.Threading.Thread.Sleep(duration);
       }
     }

@@ -200,12 +200,12 @@ namespace ObvaRo.TormeRio.SoftwareUpdate
 		/// date, and a download that already finished shows the install dialog before the download
 		/// dialog is considered.
 		/// </summary>
-		public UpdateSearchDialog CreateUpdateSearchDialog(Version latestVersion, bool updateAvailble, string downloadFile = "", string changeHistoryUrl = "")
+		public UpdateSearchDialog CreateUpdateSearchDialog(Version latestVersion, bool updateAvailable, string downloadFile = "", string changeHistoryUrl = "")
 		{
 			UpdateSearchDialog updateSearchDialog;
 			if(latestVersion == null)
 				updateSearchDialog = new UpdateSearchDialog(parentWrapper, UpdateSearchDialog.Instruction.ERROR, assemblyTitle, disableAutoUpdate, updateRegKey, null, null, "", "");
-			else if(!updateAvailble)
+			else if(!updateAvailable)
 				updateSearchDialog = new UpdateSearchDialog(parentWrapper, UpdateSearchDialog.Instruction.UP_TO_DATE, assemblyTitle, disableAutoUpdate, updateRegKey, null, null, "", "");
 			else if(updateDownloaded)
 				updateSearchDialog = new UpdateSearchDialog(parentWrapper, UpdateSearchDialog.Instruction.INSTALL_UPDATE, assemblyTitle, disableAutoUpdate, null, appNameFull, latestVersion, downloadFile, changeHistoryUrl);
