@@ -248,9 +248,7 @@ namespace ObvaRo.SignalDBUtil
           {
             try
             {
-              // Assumes every DATA_READY signal is an IRPacket; any other type throws and is
-              // reported by the catch below with its stack trace.
-              SignalKey sigKey = this.avDeviceDB.DecodeSignal((IRPacket)(sigEvent.ModulatedSignal));
+              SignalKey sigKey = this.avDeviceDB.DecodeSignal(sigEvent.ModulatedSignal);
               PrintText(prefixMsg + "Input RC signal: " +
                 sigKey + 
                 " (" + sigEvent.ModulatedSignal.SigData.Length + ")\n"

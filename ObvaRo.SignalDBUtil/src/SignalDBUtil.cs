@@ -919,8 +919,7 @@ namespace ObvaRo.SignalDBUtil
 				foreach (LocationInfo rri in rrs) rrld.AddObvaRo(rri);
 				rrld.ShowDialog();
 			} catch (Exception ex) {
-				ExceptionMessageBox exBox = new ExceptionMessageBox("Error searching for ObvaRo hardware: " + ex.Message, ex);
-				exBox.ShowDialog();
+				new ExceptionMessageBox("Error searching for ObvaRo hardware: " + ex.Message, ex).ShowDialog();
 			}
 		}
 
@@ -939,8 +938,7 @@ namespace ObvaRo.SignalDBUtil
 				}
 				Save(fName, fileSelector);
 			} catch(Exception exception) {
-				ExceptionMessageBox exBox = new ExceptionMessageBox("Error saving database: " + exception.Message, exception);
-				exBox.ShowDialog();
+				new ExceptionMessageBox("Error saving database: " + exception.Message, exception).ShowDialog();
 			}
 		}
 
@@ -949,8 +947,7 @@ namespace ObvaRo.SignalDBUtil
 				Save(fileName ?? defaultFileName, true);
 			}
             catch (Exception exception) {
-				ExceptionMessageBox exBox = new ExceptionMessageBox("Error saving database: " + exception.Message, exception);
-				exBox.ShowDialog();
+				new ExceptionMessageBox("Error saving database: " + exception.Message, exception).ShowDialog();
 			}
 		}
 
@@ -962,8 +959,7 @@ namespace ObvaRo.SignalDBUtil
 					OpenFile(openFileDialog.FileName);
 				}
 			} catch(Exception exception) {
-				ExceptionMessageBox exBox = new ExceptionMessageBox("Error opening database file: " + exception.Message, exception);
-				exBox.ShowDialog();
+				new ExceptionMessageBox("Error opening database file: " + exception.Message, exception).ShowDialog();
 			}
 		}
 

@@ -58,8 +58,7 @@ namespace ObvaRo.TormeRio {
     private void BgWorkerProgressChanged(object sender, ProgressChangedEventArgs e) {
       // Progress can arrive off the UI thread, so the update is marshalled to the dispatcher.
       if (!Dispatcher.CheckAccess()) {
-        var dele = new ObjectDelegate(BgWorkerProgressChanged);
-        Dispatcher.Invoke(dele, sender, e);
+        Dispatcher.Invoke(new ObjectDelegate(BgWorkerProgressChanged), sender, e);
         return;
       }
       progressBar.Value = e.ProgressPercentage;

@@ -115,9 +115,7 @@ namespace ObvaRo.TormeRio.SoftwareUpdate
 			if (autoSearch && !swUpdateSearch.UpdateAvailable && swUpdateSearch.LatestVersion != null)
 				return;
 			
-			string downloadFile = swUpdateSearch.DownloadFile;
-			string changeHistoryUrl = swUpdateSearch.ChangeHistoryUrl;
-			downloadUpdateForm = CreateUpdateSearchDialog(swUpdateSearch.LatestVersion, swUpdateSearch.UpdateAvailable, downloadFile, changeHistoryUrl);
+			downloadUpdateForm = CreateUpdateSearchDialog(swUpdateSearch.LatestVersion, swUpdateSearch.UpdateAvailable, swUpdateSearch.DownloadFile, swUpdateSearch.ChangeHistoryUrl);
 			downloadUpdateForm.Icon = icon;
 			downloadUpdateForm.StartPosition = FormStartPosition.Manual;
 			downloadUpdateForm.FormClosed += DownloadUpdateFormClosed;

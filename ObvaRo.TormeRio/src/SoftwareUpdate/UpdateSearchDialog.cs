@@ -106,9 +106,8 @@ namespace ObvaRo.TormeRio.SoftwareUpdate
             }
             catch (Exception ex)
             {
-                var emb = new ExceptionMessageBox("An error has occurred when sending instructions to the " + assemblyTitle +
-                                                  ".", ex);
-                emb.ShowDialog();
+                new ExceptionMessageBox("An error has occurred when sending instructions to the " + assemblyTitle +
+                                         ".", ex).ShowDialog();
             }
 
             SetFormProperties( msg, msgIcon);
@@ -147,8 +146,7 @@ namespace ObvaRo.TormeRio.SoftwareUpdate
                     }
                     catch (Exception ex)
                     {
-                        var emb = new ExceptionMessageBox("Software Installation Failed", ex);
-                        emb.ShowDialog();
+                        new ExceptionMessageBox("Software Installation Failed", ex).ShowDialog();
                     }
                     break;
 
@@ -225,8 +223,7 @@ namespace ObvaRo.TormeRio.SoftwareUpdate
                             }
                             catch (Exception ex)
                             {
-                                var emb = new ExceptionMessageBox("Failed to save software package", ex);
-                                emb.ShowDialog();
+                                new ExceptionMessageBox("Failed to save software package", ex).ShowDialog();
                             }
                             break;
                         case DialogResult.Cancel:
